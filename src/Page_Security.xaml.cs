@@ -1,4 +1,4 @@
-using BigFlyShark;
+using RendaRo;
 using System;
 using System.Collections.Generic;
 using System.Windows;

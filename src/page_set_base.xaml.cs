@@ -1,6 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
-using BigFlyShark;
+using RendaRo;
 
 namespace FlightTools_V2
 {
