@@ -43,6 +43,7 @@ namespace FlightTools_V2
             }
             catch (Exception)
             {
+                Fw_Web_Path = null;
                 Fw_Web_Des_cn = Application.Current.Resources.MergedDictionaries[0]["LS_NoFw"].ToString();
                 Fw_Web_Des_en = Application.Current.Resources.MergedDictionaries[0]["LS_NoFw"].ToString();
             }
@@ -65,7 +66,7 @@ namespace FlightTools_V2
         private void bw_GetFirmwareInformation(object sender, DoWorkEventArgs e)
         {
             string InfURL="" ;
-            InfURL = "http://www.firmware-host.example/upload/FwInf_V2.txt";
+            InfURL = "https://www.firmware-host.example/upload/FwInf_V2.txt";
 
             Fw_Web_Xml = GetTxtByURL(InfURL);
             DecodeFwInf(Fw_Web_Xml);
@@ -90,6 +91,8 @@ namespace FlightTools_V2
             try
             {
                 WebRequest RequestWeb;
+                if (new Uri(Fw_Web_Path).Scheme != Uri.UriSchemeHttps)
+                    throw new WebException("firmware path is not https: " + Fw_Web_Path);
                 RequestWeb = HttpWebRequest.Create(Fw_Web_Path);
                 ((HttpWebRequest)RequestWeb).Timeout = 5000;
 
@@ -123,6 +126,7 @@ namespace FlightTools_V2
             catch (Exception ex)
             {
                 MessageBox.Show(ex.ToString());
+                return;
             }
             SGlobalVariable.mFirmware.BinFilePatch = szFile;
             SGlobalVariable.mFirmware.ReportProgress = CallBack_ProgressChanged;
