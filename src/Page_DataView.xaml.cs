@@ -92,7 +92,7 @@ namespace FlightTools_V2
                 return;
 
             byte[] TxBuffer = new byte[1];
-            ((HidUsbCommunication)SGlobalVariable.mUsbCommunication).SenderPackToUsart(ref TxBuffer, SGlobalVariable.CI_CalibrationRc, 0);
+            SGlobalVariable.mUsbCommunication.SenderPackToUsart(ref TxBuffer, SGlobalVariable.CI_CalibrationRc, 0);
         }
 
         private void Button_Click_CailbrationIMU(object sender, RoutedEventArgs e)
@@ -100,7 +100,7 @@ namespace FlightTools_V2
             if (MessageBox.Show(Application.Current.Resources.MergedDictionaries[0]["LS_StartToCailbration"].ToString(), "", MessageBoxButton.YesNo) == MessageBoxResult.No)
                 return;
             byte[] TxBuffer =new byte[]{ 3};
-            ((HidUsbCommunication)SGlobalVariable.mUsbCommunication).SenderPackToUsart(ref TxBuffer, SGlobalVariable.CI_Calibrate1, 1);
+            SGlobalVariable.mUsbCommunication.SenderPackToUsart(ref TxBuffer, SGlobalVariable.CI_Calibrate1, 1);
         }
     }
 

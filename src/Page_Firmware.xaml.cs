@@ -65,8 +65,7 @@ namespace FlightTools_V2
         }
         private void bw_GetFirmwareInformation(object sender, DoWorkEventArgs e)
         {
-            string InfURL="" ;
-            InfURL = "https://www.firmware-host.example/upload/FwInf_V2.txt";
+            string InfURL = "https://www.firmware-host.example/upload/FwInf_V2.txt";
 
             Fw_Web_Xml = GetTxtByURL(InfURL);
             DecodeFwInf(Fw_Web_Xml);
@@ -74,7 +73,7 @@ namespace FlightTools_V2
 
         private void bw_UpdateFw_ProgressChanged(object sender, ProgressChangedEventArgs e)
         {
-            Progressbar1.Value = (Int32)e.ProgressPercentage;
+            Progressbar1.Value = e.ProgressPercentage;
         }
         private void bw_UpdateFw_Completed(object sender, RunWorkerCompletedEventArgs e)
         {
@@ -94,7 +93,7 @@ namespace FlightTools_V2
                 if (new Uri(Fw_Web_Path).Scheme != Uri.UriSchemeHttps)
                     throw new WebException("firmware path is not https: " + Fw_Web_Path);
                 RequestWeb = HttpWebRequest.Create(Fw_Web_Path);
-                ((HttpWebRequest)RequestWeb).Timeout = 5000;
+                RequestWeb.Timeout = 5000;
 
                 HttpWebResponse response = (HttpWebResponse)RequestWeb.GetResponse();
                 Stream streamResponse = response.GetResponseStream();
@@ -115,7 +114,7 @@ namespace FlightTools_V2
                     {
                         Array.Copy(byteBuffer, 0, byteBuffer1, offsetx, Length);
                         offsetx += Length;
-                        double temp = ((double)offsetx / (double)(byteBuffer1.Length)) * 100;
+                        double temp = ((double)offsetx / byteBuffer1.Length) * 100;
                         temp = temp / 10;
                         bw_UpdateFirmware.ReportProgress((int)temp);
                     }
@@ -202,7 +201,7 @@ namespace FlightTools_V2
                 return;
             byte[] TxBuffer = new byte[1];
 
-            ((HidUsbCommunication)SGlobalVariable.mUsbCommunication).SenderPackToUsart(ref TxBuffer, SGlobalVariable.CI_UpdateOsd, 0);
+            SGlobalVariable.mUsbCommunication.SenderPackToUsart(ref TxBuffer, SGlobalVariable.CI_UpdateOsd, 0);
 
         }
         private string GetTxtByURL(string Host)
@@ -214,7 +213,7 @@ namespace FlightTools_V2
 
                 WebRequest RequestWeb;
                 RequestWeb = HttpWebRequest.Create(Host);
-                ((HttpWebRequest)RequestWeb).Timeout = 5000;
+                RequestWeb.Timeout = 5000;
                 HttpWebResponse response = (HttpWebResponse)RequestWeb.GetResponse();
                 Stream streamResponse = response.GetResponseStream();
           

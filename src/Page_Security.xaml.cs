@@ -71,10 +71,10 @@ namespace FlightTools_V2
             {
                 tb_alarm_voltage1.Text = ( ((double)(par.ParVar.AlarmVoltage)) / 10).ToString("F1") + "v";
                 tb_alarm_voltage2.Text = (((double)(par.ParVar.LandVoltage)) / 10).ToString("F1") + "v";
-                S_ALM_Height.Value = (double)par.ParVar.Limit_Height;
-                S_ALM_Distance.Value = (double)(par.ParVar.Limit_Distance * 5);
-                S_ALM_RTH_Height.Value = (double)par.ParVar.RTH_Height;
-                s_joystick.Value = (double)par.ParVar.JoystickScale;
+                S_ALM_Height.Value = par.ParVar.Limit_Height;
+                S_ALM_Distance.Value = par.ParVar.Limit_Distance * 5;
+                S_ALM_RTH_Height.Value = par.ParVar.RTH_Height;
+                s_joystick.Value = par.ParVar.JoystickScale;
                 cb_MaxSpeed.SelectedIndex = par.ParVar.MaxFlySpeed / 10 - 4;
 
                 cb_CH5_A.SelectedIndex = GetModeIndex(par.ParVar.ModeCtrMap[0]);

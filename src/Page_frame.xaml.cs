@@ -48,7 +48,7 @@ namespace FlightTools_V2
         public void ShowParameter(bool SaveReq, ref SGlobalVariable.tSimpleFcParameter par, ref SGlobalVariable.tSimpleFcParameter pCom)
         {
             if (SaveReq) return;
-            s_is.Value = (double)par.ParVar.MotorBias;
+            s_is.Value = par.ParVar.MotorBias;
             framenum = par.ParVar.FrameNum;
             Grid g = glist[framenum];
             Grid_SelBoard_red.SetValue(Grid.RowProperty, g.GetValue(Grid.RowProperty));

@@ -117,7 +117,7 @@ namespace FlightTools_V2
             databuf[1] = SGlobalVariable.ToolsVersion;
             databuf[2] = TestMotorNum;
 
-            ((HidUsbCommunication)SGlobalVariable.mUsbCommunication).SenderPackToUsart(ref databuf, SGlobalVariable.CI_SimplePram1, 3);
+            SGlobalVariable.mUsbCommunication.SenderPackToUsart(ref databuf, SGlobalVariable.CI_SimplePram1, 3);
         }
         /// <summary>
         /// 写电调参数
@@ -130,8 +130,8 @@ namespace FlightTools_V2
             //当前上位机程序的版本
             databuf[1] = SGlobalVariable.ToolsVersion;
 
-            Array.Copy((Array)tmpbuf, 0, (Array)databuf, 2, tmpbuf.Length);
-            ((HidUsbCommunication)SGlobalVariable.mUsbCommunication).SenderPackToUsart(ref databuf, SGlobalVariable.CI_SimplePram1, databuf.Length);
+            Array.Copy(tmpbuf, 0, databuf, 2, tmpbuf.Length);
+            SGlobalVariable.mUsbCommunication.SenderPackToUsart(ref databuf, SGlobalVariable.CI_SimplePram1, databuf.Length);
 
         }
 

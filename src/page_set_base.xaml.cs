@@ -18,12 +18,12 @@ namespace FlightTools_V2
         public void ShowParameter(bool SaveReq, ref SGlobalVariable.tSimpleFcParameter par, ref SGlobalVariable.tSimpleFcParameter pCom)
         {
             if (SaveReq) return;
-            S_Gain_p.Value = (double)par.ParVar.Gain_Gyro_pitch;
-            S_Gain_r.Value = (double)par.ParVar.Gain_Gyro_roll;
-            S_Gain_y.Value = (double)par.ParVar.Gain_Gyro_yaw;
-            S_Gain_att.Value = (double)par.ParVar.Gain_Attitude;
-            S_Gain_alt.Value = (double)par.ParVar.Gain_Altitude;
-            S_Gain_gps.Value = (double)par.ParVar.Gain_Position;
+            S_Gain_p.Value = par.ParVar.Gain_Gyro_pitch;
+            S_Gain_r.Value = par.ParVar.Gain_Gyro_roll;
+            S_Gain_y.Value = par.ParVar.Gain_Gyro_yaw;
+            S_Gain_att.Value = par.ParVar.Gain_Attitude;
+            S_Gain_alt.Value = par.ParVar.Gain_Altitude;
+            S_Gain_gps.Value = par.ParVar.Gain_Position;
         }
 
         public void GetParameter(bool SaveReq, ref SGlobalVariable.tSimpleFcParameter par, ref SGlobalVariable.tSimpleFcParameter pCom)
