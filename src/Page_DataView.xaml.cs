@@ -68,19 +68,19 @@ namespace FlightTools_V2
             switch (SGlobalVariable.RecordData.RcInput[7])
             {
                 case 3:
-                    l1.Content = "1:" + Application.Current.Resources.MergedDictionaries[0]["LS_RcState1"].ToString();
+                    l_RcState.Content = "1:" + Application.Current.Resources.MergedDictionaries[0]["LS_RcState1"].ToString();
                     img_cailbration_tip.Source = new BitmapImage(new Uri("pack://application:,,,/Resource/JoyStickTop.png"));
                     break;
                 case 4:
-                    l1.Content = "2:" + Application.Current.Resources.MergedDictionaries[0]["LS_RcState2"].ToString();
+                    l_RcState.Content = "2:" + Application.Current.Resources.MergedDictionaries[0]["LS_RcState2"].ToString();
                     img_cailbration_tip.Source = new BitmapImage(new Uri("pack://application:,,,/Resource/JoyStickBottom.png"));
                     break;
                 case 5:
-                    l1.Content = "3:" + Application.Current.Resources.MergedDictionaries[0]["LS_RcState3"].ToString();
+                    l_RcState.Content = "3:" + Application.Current.Resources.MergedDictionaries[0]["LS_RcState3"].ToString();
                     img_cailbration_tip.Source = new BitmapImage(new Uri("pack://application:,,,/Resource/JoyStickMiddle.png"));
                     break;
                 default:
-                    l1.Content = "";
+                    l_RcState.Content = "";
                     img_cailbration_tip.Visibility = Visibility.Hidden;
                     break;
             }

@@ -174,7 +174,7 @@ namespace FlightTools_V2
         {
         }
 
-        private void Button_Click(object sender, RoutedEventArgs e)
+        private void Button_Click_UpdateFw(object sender, RoutedEventArgs e)
         {
             if (MessageBox.Show(Application.Current.Resources.MergedDictionaries[0]["Str_Public_UpdatefwConfirm"].ToString(), "update firmware", MessageBoxButton.YesNo, MessageBoxImage.Question) ==MessageBoxResult.No)
                 return;
@@ -195,7 +195,7 @@ namespace FlightTools_V2
 
         }
 
-        private void Button_Click_1(object sender, RoutedEventArgs e)
+        private void Button_Click_UpdateOsd(object sender, RoutedEventArgs e)
         {
             if (MessageBox.Show(Application.Current.Resources.MergedDictionaries[0]["Str_Public_UpdateOsdConfirm"].ToString(), "update osd", MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.No)
                 return;

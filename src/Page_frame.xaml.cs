@@ -115,7 +115,7 @@ namespace FlightTools_V2
             else MotorTestRequrest = 100;
         }
 
-        private void Button_Click_1(object sender, RoutedEventArgs e)
+        private void Button_Click_Test(object sender, RoutedEventArgs e)
         {
 
         }
